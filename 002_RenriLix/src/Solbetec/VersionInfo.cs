@@ -1,0 +1,7 @@
+namespace Solbetec
+{
+    class VersionInfo
+    {
+        public static string version = "1.2.3.4";
+    }
+}
