@@ -6,6 +6,7 @@ using System.Globalization;
 
 using Solbetec.Data;
 using System.IO;
+using RenriLix;
 
 namespace Solbetec
 {
@@ -53,7 +54,7 @@ namespace Solbetec
         ///The return is integer which includes the exit code of program.
         ///If an error occured, the function will return an invalid exit code of 3.
         ///</summary>
-        public static int execConsoleProcess(string fileName, string args, out string standardOut, out string standardError, LogDispatcher log = null)
+        public static int execConsoleProcess(string fileName, string args, out string standardOut, out string standardError, Log log = null)
         {
             try {
                 System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();

@@ -2,25 +2,6 @@ using System;
 
 namespace Solbetec.Data
 {
-    /// <summary>
-    /// Shared view of a configuration value with its change state and flags.
-    /// </summary>
-    public interface IDataAttribute
-    {
-        #region New functions, replacing object value/oldValue
-
-        bool isValueSetInActiveConfig { get; }
-        int ActiveConfigDepth { get; }
-
-        #endregion
-        string name { get; set; }
-        object value { get; set; }
-        object oldValue { get; set; }
-        DataAttribute.State state { get; set; }
-        DataAttribute.DataType dataType { get; set; }
-        uint Flags { get; set; }
-    }
-
     public class DataAttribute : IDataAttribute
     {
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using RenriLix;
 
 
 namespace Solbetec.Data
@@ -32,7 +33,7 @@ namespace Solbetec.Data
         public State state;
         public uint flags;
 
-        public LogDispatcher log;
+        public Log log;
 
         private string _baseDN;
         public string _rDN;

@@ -4,6 +4,14 @@ namespace Solbetec.Data
     {
         public abstract DataNode search(string searchBase, DataProvider.SearchScope searchScope, DataNode dnRoot);
 
+        /// <summary>
+        /// The root node is created from data.
+        /// </summary>
+        public DataNode search(string searchBase, DataProvider.SearchScope searchScope)
+        {
+            return search(searchBase, searchScope, null);
+        }
+
         public abstract void update(DataNode dn, bool recursive);
 
         /// <summary>
