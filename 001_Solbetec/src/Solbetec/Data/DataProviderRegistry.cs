@@ -152,6 +152,7 @@ namespace Solbetec.Data
                         DataAttribute da = new DataAttribute(dnChild, sValue, o, DataAttribute.State._UNMODIFIED);
                         dnChild.entries.Add(da);
                     }
+                    rkSub.Close();
 
                     // Recurse next levels
                     if (searchScope == SearchScope.TwoLevel)
@@ -173,6 +174,8 @@ namespace Solbetec.Data
                     // subtree of registry. So do so.
                 }
             }
+            // Closing the keys lets a later search read what another process wrote meanwhile.
+            rkShell.Close();
 
             return dnRoot;
         }
