@@ -125,7 +125,7 @@ namespace RenriLix
             // Build the parameters for source compilation.
             CompilerParameters cp = new CompilerParameters();
             // Add file reference.
-            cp.ReferencedAssemblies.Add("system.dll");
+            cp.ReferencedAssemblies.Add("System.dll");
             cp.ReferencedAssemblies.Add("WPF\\UIAutomationClient.dll");
             cp.ReferencedAssemblies.Add("WPF\\UIAutomationTypes.dll");
             cp.ReferencedAssemblies.Add("RenriLixEvent.dll");
@@ -141,7 +141,7 @@ namespace RenriLix
             foreach (String script in scripts)
             {
                 String assemblyName = script.Substring(0, script.LastIndexOf("."));
-                String assembly = assemblyName.Substring(assemblyName.LastIndexOf("\\") + 1);
+                String assembly = assemblyName.Substring(assemblyName.LastIndexOfAny(@"\/".ToCharArray()) + 1);
                 log.send(String.Format("Compiling script: '{0}', Assembly: 'RenriLix.{1}'", script, assembly));
                 cp.MainClass = assembly;
                 cp.OutputAssembly = assemblyName + ".dll";
@@ -202,7 +202,7 @@ namespace RenriLix
                         ////////////////////////
 
                         String scriptbase = script.Substring(0, script.LastIndexOf("."));
-                        scriptbase = scriptbase.Substring(scriptbase.LastIndexOf("\\") + 1);
+                        scriptbase = scriptbase.Substring(scriptbase.LastIndexOfAny(@"\/".ToCharArray()) + 1);
                         SSOScript ssoScript = (SSOScript)AppDomain.CurrentDomain.CreateInstanceFromAndUnwrap(
                             script, "RenriLix." + scriptbase);
                         ssoScript.typeName = scriptbase;
@@ -321,7 +321,7 @@ namespace RenriLix
             Process newInstance = new Process();
             // let's configure the new process, passing exe's name (grabbed in the previous step)
             newInstance.StartInfo = new ProcessStartInfo(processName, "--dontLoadScriptsOnStartup");
-            newInstance.StartInfo.WorkingDirectory = this.rootPath;
+            newInstance.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
             // let's start the new process
             newInstance.Start();
             // now we don't need current instance of the application running in memory so let's dispose of it using .kill method that releases the memory
@@ -370,7 +370,7 @@ namespace RenriLix
             Process newInstance = new Process();
             // let's configure the new process, passing exe's name (grabbed in the previous step)
             newInstance.StartInfo = new ProcessStartInfo(processName);
-            newInstance.StartInfo.WorkingDirectory = this.rootPath;
+            newInstance.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
             // let's start the new process
             newInstance.Start();
             // now we don't need current instance of the application running in memory so let's dispose of it using .kill method that releases the memory
@@ -552,6 +552,7 @@ namespace RenriLix
             {
                 try
                 {
+                    hookIEWindows();
                     if (ssoDisabled == false && this.EWindowUsed() == true)
                     {
                         EWindowEventArgs eEventArgs = new EWindowEventArgs();
@@ -563,6 +564,23 @@ namespace RenriLix
                     log.send(Log.LogLevel.ERROR, "WindowEventHandler Exception: " + exc.ToString());
                 }
                 Thread.Sleep(windowEventInterval);
+            }
+        }
+
+        /// <summary>
+        /// Hooks the browser events of each Internet Explorer window once.
+        /// </summary>
+        private void hookIEWindows()
+        {
+            foreach (SHDocVw.InternetExplorer ie in new SHDocVw.ShellWindows())
+            {
+                if (!ieWindows.ContainsKey(ie.HWND))
+                {
+                    ie.BeforeNavigate2 += new SHDocVw.DWebBrowserEvents2_BeforeNavigate2EventHandler(BeforeNavigate2EventHandler);
+                    ie.NavigateComplete2 += new SHDocVw.DWebBrowserEvents2_NavigateComplete2EventHandler(NavigateComplete2EventHandler);
+                    ie.DocumentComplete += new SHDocVw.DWebBrowserEvents2_DocumentCompleteEventHandler(DocumentCompleteEventHandler);
+                    ieWindows.Add(ie.HWND, ie);
+                }
             }
         }
 
