@@ -7,11 +7,13 @@ namespace Tests.RenriLix
     [Collection("ProductKey")]
     public class AgentProcessTests
     {
+        static readonly string SampleScript = File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "sample", "ScriptSample.cs"));
+
         [Fact]
         public void TheAgentCompilesAndLoadsTheSampleScriptWhichGetsTheBrowsersEvents()
         {
             AgentRoot root = new AgentRoot();
-            root.Script("ScriptSample.cs", File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "sample", "ScriptSample.cs")));
+            root.Script("ScriptSample.cs", SampleScript);
             root.Window(7, "http://start.example/");
             root.Settings(true, 0x0005E260);
 
@@ -31,7 +33,7 @@ namespace Tests.RenriLix
         public void WithoutTheEnableSSOSwitchAnUnsignedScriptIsNotLoaded()
         {
             AgentRoot root = new AgentRoot();
-            root.Script("ScriptSample.cs", File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "sample", "ScriptSample.cs")));
+            root.Script("ScriptSample.cs", SampleScript);
             root.Settings(true, 1);
 
             string log = root.Run("Loading done");
