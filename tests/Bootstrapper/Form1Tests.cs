@@ -18,7 +18,7 @@ namespace Tests.Bootstrapper
             Program.installOnAllPlatforms = false;
         }
 
-        static T Find<T>(Control parent, string name) where T : Control
+        internal static T Find<T>(Control parent, string name) where T : Control
         {
             return (T)parent.Controls.Find(name, true).Single();
         }

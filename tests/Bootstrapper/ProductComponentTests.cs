@@ -8,11 +8,6 @@ namespace Tests.Bootstrapper
 {
     public class ProductComponentTests
     {
-        static T Find<T>(Control parent, string name) where T : Control
-        {
-            return (T)parent.Controls.Find(name, true).Single();
-        }
-
         [Fact]
         public void StateShowsTheCheckboxOnlyWhileSelectingAndAnIconWhileInstalling()
         {
@@ -21,8 +16,8 @@ namespace Tests.Bootstrapper
                 ProductComponent row = new ProductComponent("P", "1.2.3.4", new SOSProduct(), true, false, true);
                 form.Controls.Add(row);
                 form.Show();
-                CheckBox checkBox = Find<CheckBox>(row, "checkBox");
-                PictureBox progress = Find<PictureBox>(row, "pbProgress");
+                CheckBox checkBox = Form1Tests.Find<CheckBox>(row, "checkBox");
+                PictureBox progress = Form1Tests.Find<PictureBox>(row, "pbProgress");
                 Assert.True(row.Checked);
                 Assert.False(row.CheckBoxEnabled);
                 Assert.True(row.Update);
@@ -60,7 +55,7 @@ namespace Tests.Bootstrapper
             row.CheckBoxCheckedChanged += (s, e) => sender = s;
             row.uncheck();
             Assert.Null(sender);
-            Find<CheckBox>(row, "checkBox").Checked = true;
+            Form1Tests.Find<CheckBox>(row, "checkBox").Checked = true;
             Assert.Same(row, sender);
             Assert.True(row.isChecked());
         }
