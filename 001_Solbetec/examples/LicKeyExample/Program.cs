@@ -21,6 +21,8 @@ static class Program
         Console.WriteLine("keyParseFailReason: " + key.keyParseFailReason);
         Console.WriteLine("isDemoKey: " + key.isDemoKey() + ", KeyID: " + key.getKeyID() +
             ", Activation: " + key.getActivation() + ", KeyVersion: " + key.getKeyVersionn());
+        if (key.getKeyVersionn() == 0)
+            Environment.Exit(1); // the key's section couldn't be read, so there is nothing to report
         Console.Write(key.getLicKeyInfoText1());
         Console.Write(key.getLicKeyInfoText2());
         bool expired, updatesExpired, versionInvalid, activationFails;
