@@ -42,6 +42,7 @@ namespace Bootstrapper
 
         /// <summary>
         /// Lets the window manager draw a shadow around a borderless form; only with composition.
+        /// The caller extends the frame into the client area with its own margins.
         /// </summary>
         public static void DropShadow(Form form)
         {
@@ -49,8 +50,6 @@ namespace Bootstrapper
             {
                 int policy = DWMNCRP_ENABLED;
                 DwmSetWindowAttribute(form.Handle, DWMWA_NCRENDERING_POLICY, ref policy, sizeof(int));
-                Margins margins = new Margins { Left = 1, Right = 1, Top = 1, Bottom = 1 };
-                DwmExtendFrameIntoClientArea(form.Handle, ref margins);
             }
         }
     }
