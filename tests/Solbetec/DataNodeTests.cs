@@ -74,11 +74,36 @@ namespace Tests.Solbetec
             Assert.Equal(DataNode.State._MODIFIED, c.state);
             Assert.Equal("HKLM\\X\\d", c.getFdn());
             Assert.Equal("HKLM\\X\\c", c.getOldFdn());
+            new DataNode(root, "e");
+            Assert.Throws<ArgumentException>(() => c.rename("e"));
+            Assert.Same(c, root.childs["d"]);
+            Assert.Equal("HKLM\\X\\d", c.getFdn());
 
             DataNode n = new DataNode(root, "new") { state = DataNode.State._NEW };
             n.rename("newer");
             Assert.Equal(DataNode.State._NEW, n.state);
             Assert.Equal("HKLM\\X\\newer", n.getOldFdn());
+        }
+
+        /// <summary>
+        /// A provider whose DNs have their highest part on the right, as in LDAP.
+        /// </summary>
+        class HighPartRightProvider : DataProvider
+        {
+            public HighPartRightProvider() { dnSeperator = ","; }
+            public override DataNode search(string searchBase, SearchScope searchScope, DataNode dnRoot) { throw new NotSupportedException(); }
+            public override void update(DataNode dn, bool recursive) { throw new NotSupportedException(); }
+        }
+
+        [Fact]
+        public void WithTheHighPartRightTheRdnStandsLeftInNewAndOldDNs()
+        {
+            DataNode root = new DataNode("ou=a,o=b", new HighPartRightProvider());
+            Assert.Equal("ou=a,o=b", root.getFdn());
+            DataNode c = new DataNode(root, "cn=c");
+            c.rename("cn=d");
+            Assert.Equal("cn=d,ou=a,o=b", c.getFdn());
+            Assert.Equal("cn=c,ou=a,o=b", c.getOldFdn());
         }
 
         [Fact]

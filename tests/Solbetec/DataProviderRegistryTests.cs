@@ -17,6 +17,8 @@ namespace Tests.Solbetec
                 k.SetValue("r", "root");
                 k.CreateSubKey("a\\b\\c").SetValue("v", "deep");
                 k.CreateSubKey("a").SetValue("v", 1);
+                k.CreateSubKey("a").SetValue("q", 5L, RegistryValueKind.QWord);
+                k.CreateSubKey("a").SetValue("e", "%HOME%", RegistryValueKind.ExpandString);
                 k.CreateSubKey("a\\b").SetValue("v", "b");
                 k.CreateSubKey("x").SetValue("v", "x");
                 k.CreateSubKey("y").SetValue("v", "y");
@@ -44,6 +46,24 @@ namespace Tests.Solbetec
 
             b = dp.search(Base, DataProvider.SearchScope.SubTree).childs["a"].childs["b"];
             Assert.Equal("deep", b.childs["c"].getEntryByName("v").value);
+        }
+
+        [Fact]
+        public void CurrentUserPathReadsItsOwnKey()
+        {
+            using (RegistryKey k = Registry.CurrentUser.CreateSubKey(key + "\\a"))
+            {
+                k.SetValue("v", "user");
+            }
+            try
+            {
+                DataNode root = new DataProviderRegistry().search("HKCU\\" + key, DataProvider.SearchScope.OneLevel);
+                Assert.Equal("user", Assert.Single(root.childs).Value.getEntryByName("v").value);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(key, false);
+            }
         }
 
         [Fact]
@@ -77,6 +97,8 @@ namespace Tests.Solbetec
                 Assert.Equal("new", k.OpenSubKey("n").GetValue("nv"));
                 Assert.Null(k.OpenSubKey("a"));
                 Assert.Equal(2, k.OpenSubKey("renamed").GetValue("v"));
+                Assert.Equal(RegistryValueKind.QWord, k.OpenSubKey("renamed").GetValueKind("q"));
+                Assert.Equal("%HOME%", k.OpenSubKey("renamed").GetValue("e", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
                 Assert.Null(k.OpenSubKey("renamed\\b"));
                 Assert.Equal("y", k.OpenSubKey("x").GetValue("v"));
                 Assert.Equal("x", k.OpenSubKey("y").GetValue("v"));

@@ -29,6 +29,16 @@ namespace Tests.Solbetec
         }
 
         [Fact]
+        public void SearchBaseWhoseFirstSectionLiesOutsideGivesAnEmptyRoot()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "[A]\nx=1\n[B\\C]\ny=2\n");
+            DataNode root = new DataProviderTextFile(file).search("B", DataProvider.SearchScope.SubTree);
+            Assert.Equal("B", root.getRdn());
+            Assert.Empty(root.childs);
+        }
+
+        [Fact]
         public void LineWithoutEqualsFailsWithFileAndLine()
         {
             string file;

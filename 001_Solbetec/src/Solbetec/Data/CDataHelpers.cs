@@ -529,9 +529,8 @@ namespace Solbetec.Data
             {
                 return StringArrayEqual((string[])a, (string[])b);
             }
-            // Other types fall back to reference equality, so equal boxed values of other types
-            // compare false.
-            return a == b;
+            // Other types compare by value, so equal boxed values of other types compare true.
+            return a.Equals(b);
         }
 
         private int numFromHex(char b)
@@ -621,8 +620,8 @@ namespace Solbetec.Data
         public static UInt32 UintFromHex(string text)
         {
             UInt32 num2 = 0;
-            // The 10-character limit covers "0x" plus 8 digits, but an unprefixed 9 or 10 digit
-            // string also gets through and shifts high bits out silently.
+            // The 10-character limit covers "0x" plus 8 digits; more than 8 digits are refused
+            // below.
             if (text.Length > 10)
             {
                 throw new Exception("Can't convert");
@@ -633,6 +632,10 @@ namespace Solbetec.Data
             if (text.StartsWith("0x"))
             {
                 text = text.Substring(2);
+            }
+            if (text.Length > 8)
+            {
+                throw new Exception("Can't convert");
             }
 
             foreach (char current in text)
@@ -671,6 +674,10 @@ namespace Solbetec.Data
             if (text.StartsWith("0x"))
             {
                 text = text.Substring(2);
+            }
+            if (text.Length > 8)
+            {
+                return false;
             }
 
             foreach (char current in text)

@@ -77,7 +77,7 @@ namespace Solbetec.Data
         {
             this.dp = dp;
             char[] seperator = dp.dnSeperator.ToCharArray();
-            string[] nodes = fullDN.Split(seperator);
+            string[] nodes = seperator.Length > 0 ? fullDN.Split(seperator) : new string[] { fullDN };
 
             string baseDN = "";
             if (dp.dnHighPartRight)
@@ -310,12 +310,13 @@ namespace Solbetec.Data
         {
             if (this.parent != null)
             {
-                return this.parent.getFdn() + this.dp.dnSeperator + this._rDN;
+                return this.dp.dnHighPartRight ? this._rDN + this.dp.dnSeperator + this.parent.getFdn() : this.parent.getFdn() + this.dp.dnSeperator + this._rDN;
             }
             else
             {
-                // A root node with an empty _baseDN gets a leading separator.
-                return this._baseDN + this.dp.dnSeperator + this._rDN;
+                // A root node with an empty _baseDN gets a separator before (or, with
+                // dnHighPartRight, after) its rDN.
+                return this.dp.dnHighPartRight ? this._rDN + this.dp.dnSeperator + this._baseDN : this._baseDN + this.dp.dnSeperator + this._rDN;
             }
         }
 
@@ -335,6 +336,11 @@ namespace Solbetec.Data
                 return;
             }
             string oldRDN = _rDN;
+            if (this.parent != null)
+            {
+                this.parent.childs.Add(newRDN, this);
+                this.parent.childs.Remove(oldRDN);
+            }
             _rDN = newRDN;
             if (state != State._NEW)
             {
@@ -343,11 +349,6 @@ namespace Solbetec.Data
             else
             {
                 _old_rDN = _rDN;
-            }
-            if (this.parent != null)
-            {
-                this.parent.childs.Remove(oldRDN);
-                this.parent.childs.Add(this._rDN, this);
             }
         }
 
@@ -404,11 +405,11 @@ namespace Solbetec.Data
         {
             if (this.parent != null)
             {
-                return this.parent.getOldFdn() + this.dp.dnSeperator + this._old_rDN;
+                return this.dp.dnHighPartRight ? this._old_rDN + this.dp.dnSeperator + this.parent.getOldFdn() : this.parent.getOldFdn() + this.dp.dnSeperator + this._old_rDN;
             }
             else
             {
-                return this._old_baseDN + this.dp.dnSeperator + this._old_rDN;
+                return this.dp.dnHighPartRight ? this._old_rDN + this.dp.dnSeperator + this._old_baseDN : this._old_baseDN + this.dp.dnSeperator + this._old_rDN;
             }
         }
 

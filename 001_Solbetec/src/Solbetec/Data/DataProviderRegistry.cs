@@ -60,8 +60,8 @@ namespace Solbetec.Data
         /// <returns>The root DataNode.</returns>
         public override DataNode search(string searchBase, SearchScope searchScope, DataNode dnRoot)
         {
-            // Paths that start with neither "HKLM" nor "HKCR" are opened in the current user hive,
-            // and rk_FDN stays empty, so the hive's root key is read in that case.
+            // Paths that start with neither "HKLM" nor "HKCR" are opened in the current user hive:
+            // "HKCU\Software" reads "Software" there, and any other path reads the hive's root key.
             RegistryHive rh = RegistryHive.CurrentUser;
             string rk_FDN="";
             if (searchBase.StartsWith("HKLM"))
@@ -75,6 +75,10 @@ namespace Solbetec.Data
             else if (searchBase.StartsWith("HKCR"))
             {
                 rh = RegistryHive.ClassesRoot;
+                rk_FDN = searchBase.Substring(5);
+            }
+            else if (searchBase.StartsWith("HKCU"))
+            {
                 rk_FDN = searchBase.Substring(5);
             }
 
@@ -125,7 +129,6 @@ namespace Solbetec.Data
                     DataAttribute da = new DataAttribute(dnRoot, s, o, DataAttribute.State._UNMODIFIED);
                     dnRoot.entries.Add(da);
                 }
-                dnRoot.subChildsFetched = true;
             }
 
             // Fill DataNode based on given RDN
@@ -174,6 +177,7 @@ namespace Solbetec.Data
                     // subtree of registry. So do so.
                 }
             }
+            dnRoot.subChildsFetched = true;
             // Closing the keys lets a later search read what another process wrote meanwhile.
             rkShell.Close();
 
@@ -205,14 +209,18 @@ namespace Solbetec.Data
             string[] sValueNames = rkSource.GetValueNames();
             foreach (string s in sValueNames)
             {
-                Object o = rkSource.GetValue(s);
-                rkDestination.SetValue(s, o);
+                // Values keep their kind, and expandable strings are copied unexpanded.
+                Object o = rkSource.GetValue(s, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                rkDestination.SetValue(s, o, rkSource.GetValueKind(s));
             }
             string[] sSubKeyNames = rkSource.GetSubKeyNames();
             foreach (string s in sSubKeyNames)
             {
-                rkDestination.CreateSubKey(s);
-                recurseCopyKeys(rkSource.OpenSubKey(s), rkDestination.OpenSubKey(s,true) );
+                rkDestination.CreateSubKey(s).Close();
+                using (RegistryKey rkSourceSub = rkSource.OpenSubKey(s), rkDestinationSub = rkDestination.OpenSubKey(s, true))
+                {
+                    recurseCopyKeys(rkSourceSub, rkDestinationSub);
+                }
             }
         }
 
@@ -313,8 +321,10 @@ namespace Solbetec.Data
                 // If the new name is already taken, for example when two sibling keys swap names,
                 // the key is first moved to a free temporary name such as "___12345___". The node
                 // stays _MODIFIED so that the second pass in update can move it to its real name.
-                if (rk.OpenSubKey(dn.getFdn().Substring(5)) != null)
+                RegistryKey rkExisting = rk.OpenSubKey(dn.getFdn().Substring(5));
+                if (rkExisting != null)
                 {
+                    rkExisting.Close();
                     // Destination Key already exist
                     Random r = new Random();
                     
@@ -322,8 +332,9 @@ namespace Solbetec.Data
                     string tempRDN = "___" + r.Next().ToString() + "___";
                     dn._rDN = tempRDN;
                     // A new random name is drawn until no key with that name exists.
-                    while (rk.OpenSubKey(dn.getFdn().Substring(5)) != null)
+                    while ((rkExisting = rk.OpenSubKey(dn.getFdn().Substring(5))) != null)
                     {
+                        rkExisting.Close();
                         tempRDN = "___" + r.Next().ToString() + "___";
                         dn._rDN = tempRDN;
                     }

@@ -112,7 +112,7 @@ namespace Solbetec.Data
                     else
                     {
                         linePointer--; // to give up node
-                        return dnAppend;
+                        return dnRoot;
                     }
 
                     // Recurse next levels
