@@ -129,38 +129,44 @@ internal class MSIInfo
 
         string query = "SELECT `Value` FROM `Property` WHERE `Property` = 'ProductVersion'";
         IntPtr hView = IntPtr.Zero;
-        result = (MsiError)MsiDatabaseOpenView(hDatabase, query, out hView);
-        if (result != MsiError.Success)
-        {
-            throw new Exception("MsiDatabaseOpenView failed: " + result);
-        }
-
-        result = (MsiError)MsiViewExecute(hView, IntPtr.Zero);
-        if (result != MsiError.Success)
-        {
-            throw new Exception("MsiViewExecute failed: " + result);
-        }
-
         IntPtr hRecord = IntPtr.Zero;
-        // A package with no ProductVersion row makes the fetch return NoMoreItems (259), which
-        // throws.
-        result = (MsiError)MsiViewFetch(hView, out hRecord);
-        if (result != MsiError.Success)
-        {
-            throw new Exception("MsiViewFetch failed: " + result);
-        }
-
         StringBuilder productVersion = new StringBuilder(4096);
-        uint bufferSize = (uint)productVersion.Capacity;
-        result = (MsiError)MsiRecordGetString(hRecord, 1, productVersion, ref bufferSize);
-        if (result != MsiError.Success)
+        try
         {
-            throw new Exception("MsiRecordGetString failed: " + result);
-        }
+            result = (MsiError)MsiDatabaseOpenView(hDatabase, query, out hView);
+            if (result != MsiError.Success)
+            {
+                throw new Exception("MsiDatabaseOpenView failed: " + result);
+            }
 
-        MsiCloseHandle(hRecord);
-        MsiCloseHandle(hView);
-        MsiCloseHandle(hDatabase);
+            result = (MsiError)MsiViewExecute(hView, IntPtr.Zero);
+            if (result != MsiError.Success)
+            {
+                throw new Exception("MsiViewExecute failed: " + result);
+            }
+
+            // A package with no ProductVersion row makes the fetch return NoMoreItems (259), which
+            // throws.
+            result = (MsiError)MsiViewFetch(hView, out hRecord);
+            if (result != MsiError.Success)
+            {
+                throw new Exception("MsiViewFetch failed: " + result);
+            }
+
+            uint bufferSize = (uint)productVersion.Capacity;
+            result = (MsiError)MsiRecordGetString(hRecord, 1, productVersion, ref bufferSize);
+            if (result != MsiError.Success)
+            {
+                throw new Exception("MsiRecordGetString failed: " + result);
+            }
+        }
+        finally
+        {
+            // Failures above throw, and the handles are closed all the same.
+            if (hRecord != IntPtr.Zero) MsiCloseHandle(hRecord);
+            if (hView != IntPtr.Zero) MsiCloseHandle(hView);
+            MsiCloseHandle(hDatabase);
+        }
 
         // Trim removes only leading and trailing braces, so "{1.2.3}" becomes "1.2.3".
         return productVersion.ToString().Trim("{}".ToCharArray());

@@ -135,7 +135,11 @@ namespace Bootstrapper
 
         private void frmInfo_Shown(object sender, EventArgs e)
         {
-            CreateGraphics().FillRectangle(new SolidBrush(Color.Black), new Rectangle(0, ClientSize.Height, ClientSize.Width, 0));
+            using (Graphics g = CreateGraphics())
+            using (SolidBrush brush = new SolidBrush(Color.Black))
+            {
+                g.FillRectangle(brush, new Rectangle(0, ClientSize.Height, ClientSize.Width, 0));
+            }
             DwmApi.DropShadow(this);
             bool isGlassEnabled;
             DwmApi.Margins margins;

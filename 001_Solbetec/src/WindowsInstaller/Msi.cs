@@ -28,7 +28,9 @@ namespace WindowsInstaller
             Direct = 2,
             Create = 3,
             CreateDirect = 4,
-            PatchFile = 8
+            // MSIDBOPEN_PATCHFILE is 32 / sizeof(TCHAR): 16 for the wide-character
+            // MsiOpenDatabase below.
+            PatchFile = 16
         }
 
         /// <summary>
