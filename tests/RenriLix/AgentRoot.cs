@@ -95,7 +95,8 @@ namespace Tests.RenriLix
         }
 
         /// <summary>
-        /// Starts the agent as its own process and stops it once its log holds the text.
+        /// Starts the agent as its own process and stops it once its log holds the text, unless it
+        /// ended by itself.
         /// </summary>
         public string Run(string untilLogged, params string[] args)
         {
@@ -106,7 +107,14 @@ namespace Tests.RenriLix
             using (Process agent = Process.Start(psi))
             {
                 WaitFor(() => Log().Contains(untilLogged));
-                agent.Kill();
+                try
+                {
+                    agent.Kill();
+                }
+                catch (InvalidOperationException)
+                {
+                    // The agent ended by itself.
+                }
                 agent.WaitForExit();
             }
             return Log();

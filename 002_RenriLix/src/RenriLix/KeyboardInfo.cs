@@ -32,7 +32,7 @@ namespace RenriLix
 
         private static int Low(int keyState)
         {
-            return keyState & 0xffff;
+            return keyState & 1;
         }
     }
 }

@@ -310,8 +310,10 @@ namespace RenriLix
                 tsmiLoadScriptsOnStartup.Visible = false;
             }
 
-            Bitmap bm = new Bitmap(100, 100);
-            cms.DrawToBitmap(bm, new Rectangle(0, 0, 100, 100));
+            using (Bitmap bm = new Bitmap(100, 100))
+            {
+                cms.DrawToBitmap(bm, new Rectangle(0, 0, 100, 100));
+            }
         }
 
         private void trayMenuRestartWithoutLoadingScripts_Click(object sender, EventArgs e)
@@ -453,6 +455,7 @@ namespace RenriLix
                         try
                         {
                             new RenriLix(args);
+                            return;
                         }
                         catch (Exception e)
                         {
