@@ -216,8 +216,7 @@ namespace Solbetec.Data
             string[] sSubKeyNames = rkSource.GetSubKeyNames();
             foreach (string s in sSubKeyNames)
             {
-                rkDestination.CreateSubKey(s).Close();
-                using (RegistryKey rkSourceSub = rkSource.OpenSubKey(s), rkDestinationSub = rkDestination.OpenSubKey(s, true))
+                using (RegistryKey rkSourceSub = rkSource.OpenSubKey(s), rkDestinationSub = rkDestination.CreateSubKey(s))
                 {
                     recurseCopyKeys(rkSourceSub, rkDestinationSub);
                 }
