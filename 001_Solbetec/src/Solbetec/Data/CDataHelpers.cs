@@ -58,7 +58,6 @@ namespace Solbetec.Data
             foreach (KeyValuePair<string, DataNode> currentHardcodedDataNode in dnHardcodedConfiguration.childs)
             {
                 DataNode currentRootDataNode = null;
-                DataNode parentDN = currentHardcodedDataNode.Value;
 
                 // A hardcoded key such as "Port*" applies its subtree to every profile child whose
                 // key starts with "Port". With withWildcards false the key is matched literally,
@@ -83,7 +82,7 @@ namespace Solbetec.Data
                     currentRootDataNode = dnRootProfile.childs[currentHardcodedDataNode.Key];
                     // Recursion runs first so the child states read by the checks below are
                     // already final.
-                    ConfigFilterOutDefaultValues2(currentRootDataNode, parentDN, withWildcards);
+                    ConfigFilterOutDefaultValues2(currentRootDataNode, currentHardcodedDataNode.Value, withWildcards);
 
                     // Only default values and deleted values below or no Data at all
                     if (currentRootDataNode.state == DataNode.State._NEW || currentRootDataNode.state == DataNode.State._UNMODIFIED)
@@ -159,7 +158,6 @@ namespace Solbetec.Data
             foreach (KeyValuePair<string, DataNode> currentHardcodedDataNode in dnHardcodedConfiguration.childs)
             {
                 DataNode currentRootDataNode = null;
-                DataNode parentDN = currentHardcodedDataNode.Value;
 
 
                 if (withWildcards && currentHardcodedDataNode.Key.EndsWith("*"))
@@ -178,7 +176,7 @@ namespace Solbetec.Data
                 if (dnRootProfile.childs.ContainsKey(currentHardcodedDataNode.Key))
                 {
                     currentRootDataNode = dnRootProfile.childs[currentHardcodedDataNode.Key];
-                    ConfigFilterOutPrimaryProfileValues(currentRootDataNode, parentDN, withWildcards);
+                    ConfigFilterOutPrimaryProfileValues(currentRootDataNode, currentHardcodedDataNode.Value, withWildcards);
 
                     // Datanode is new, filter it out
                     if (currentRootDataNode.state == DataNode.State._NEW)
@@ -240,7 +238,6 @@ namespace Solbetec.Data
             foreach (KeyValuePair<string, DataNode> currentHardcodedDataNode in dnHardcodedConfiguration.childs)
             {
                 DataNode currentRootDataNode = null;
-                DataNode parentDN = currentHardcodedDataNode.Value;
 
 
                 if (withWildcards && currentHardcodedDataNode.Key.EndsWith("*"))
@@ -259,7 +256,7 @@ namespace Solbetec.Data
                 if (dnRootProfile.childs.ContainsKey(currentHardcodedDataNode.Key))
                 {
                     currentRootDataNode = dnRootProfile.childs[currentHardcodedDataNode.Key];
-                    ConfigFilterOutDefaultValues(currentRootDataNode, parentDN, withWildcards);
+                    ConfigFilterOutDefaultValues(currentRootDataNode, currentHardcodedDataNode.Value, withWildcards);
 
                     // Datanode is new, filter it out
                     if (currentRootDataNode.state == DataNode.State._NEW)
@@ -385,7 +382,6 @@ namespace Solbetec.Data
                 bool exactKeyMatch = true;
                 KeyValuePair<string, DataNode> currentRootDataNodePair = new KeyValuePair<string, DataNode>();
                 DataNode currentRootDataNode = null;
-                DataNode parentDN = currentHardcodedDataNode.Value;
 
 
 
@@ -445,7 +441,7 @@ namespace Solbetec.Data
                 // created.
                 if (currentRootDataNode != null)
                 {
-                    ConfigAssignDefaultValues(currentRootDataNode, parentDN, withWildcards);
+                    ConfigAssignDefaultValues(currentRootDataNode, currentHardcodedDataNode.Value, withWildcards);
                 }
             }
         }
@@ -538,7 +534,7 @@ namespace Solbetec.Data
 
             if ((b >= '0') && (b <= '9'))
             {
-                return (int)(b - '0');
+                return b - '0';
             }
 
             if ((b >= 'a') && (b <= 'f'))
@@ -570,10 +566,8 @@ namespace Solbetec.Data
                 return false;
             }
             //Dezimal
-            int result2;
-            if (tryIntFromText(text, out result2))
+            if (tryIntFromText(text, out num))
             {
-                num = result2;
                 return true;
             }
             num = 0;
@@ -585,17 +579,15 @@ namespace Solbetec.Data
         /// </summary>
         public static bool tryIntFromText(string text, out int num)
         {
-            int result;
-            if (int.TryParse(text, out result))
+            if (int.TryParse(text, out num))
             {
-                num = result;
                 return true;
             }
 
-            uint result2;
-            if (uint.TryParse(text, out result2))
+            uint unsignedNum;
+            if (uint.TryParse(text, out unsignedNum))
             {
-                num = (int)result2;
+                num = (int)unsignedNum;
                 return true;
             }
 
@@ -619,7 +611,7 @@ namespace Solbetec.Data
 
         public static UInt32 UintFromHex(string text)
         {
-            UInt32 num2 = 0;
+            UInt32 result = 0;
             // The 10-character limit covers "0x" plus 8 digits; more than 8 digits are refused
             // below.
             if (text.Length > 10)
@@ -642,12 +634,12 @@ namespace Solbetec.Data
             {
                 if ((current >= '0') && (current <= '9'))
                 {
-                    num2 = (uint)((num2 << 4) + (current - '0'));
+                    result = (uint)((result << 4) + (current - '0'));
                 }
                 else
                     if ((current >= 'a') && (current <= 'f'))
                 {
-                    num2 = (uint)((num2 << 4) + (current + 10 - 'a'));
+                    result = (uint)((result << 4) + (current + 10 - 'a'));
                 }
                 else
                 {
@@ -655,7 +647,7 @@ namespace Solbetec.Data
                 }
             }
 
-            return num2;
+            return result;
         }
 
         /// <summary>

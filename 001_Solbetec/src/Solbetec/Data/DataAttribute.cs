@@ -25,12 +25,12 @@ namespace Solbetec.Data
             _BINARY
         }
 
-        private string ___name;
-        private object ___value;
-        private object ___oldValue;
-        private State ___state;
-        private DataType ___dataType;
-        private uint __flags;
+        private string _name;
+        private object _value;
+        private object _oldValue;
+        private State _state;
+        private DataType _dataType;
+        private uint _flags;
 
         public DataNode containingDataNode;
         /// <summary>
@@ -44,11 +44,11 @@ namespace Solbetec.Data
         {
             get
             {
-                return ___name;
+                return _name;
             }
             set
             {
-                ___name = value;
+                _name = value;
             }
         }
 
@@ -56,11 +56,11 @@ namespace Solbetec.Data
         {
             get
             {
-                return ___value;
+                return _value;
             }
             set
             {
-                ___value = value;
+                _value = value;
             }
         }
 
@@ -68,11 +68,11 @@ namespace Solbetec.Data
         {
             get
             {
-                return ___oldValue;
+                return _oldValue;
             }
             set
             {
-                ___oldValue = value;
+                _oldValue = value;
             }
         }
 
@@ -80,11 +80,11 @@ namespace Solbetec.Data
         {
             get
             {
-                return ___state;
+                return _state;
             }
             set
             {
-                ___state = value;
+                _state = value;
             }
         }
 
@@ -92,11 +92,11 @@ namespace Solbetec.Data
         {
             get
             {
-                return ___dataType;
+                return _dataType;
             }
             set
             {
-                ___dataType = value;
+                _dataType = value;
             }
         }
 
@@ -104,11 +104,11 @@ namespace Solbetec.Data
         {
             get
             {
-                return __flags;
+                return _flags;
             }
             set
             {
-                __flags = value;
+                _flags = value;
             }
         }
 
@@ -126,7 +126,7 @@ namespace Solbetec.Data
                 return; // no changes
             }
 
-            ___value = newValue;
+            _value = newValue;
 
             if (state == State._DELETE || state == State._UNMODIFIED || state == State._MODIFIED)
             {

@@ -163,8 +163,7 @@ namespace Solbetec.Data
                         // TwoLevel reads one more level below each child, so three levels are
                         // loaded in total counting the root. OneLevel stops after the children's
                         // values.
-                        SearchScope newSearchScope = SearchScope.OneLevel;
-                        search(dnChild.getFdn(), newSearchScope, dnChild);
+                        search(dnChild.getFdn(), SearchScope.OneLevel, dnChild);
                     }
                     else if (searchScope == SearchScope.SubTree)
                     {
@@ -442,9 +441,6 @@ namespace Solbetec.Data
                 {
                     if (da.state == DataAttribute.State._NEW)
                     {
-                        
-                         string fdn = dn.getFdn().Substring(5);
-
                         // The key is opened under the new FDN, because a new node was just created
                         // with getFdn.
                         RegistryKey k = rk.OpenSubKey(dn.getFdn().Substring(5),true);

@@ -38,7 +38,7 @@ namespace Solbetec.Data
             linePointer = 0;
 
             this.dnHighPartRight = false;
-            this.dnSeperator = "\\"; ;
+            this.dnSeperator = "\\";
         }
 
         public override DataNode search(string searchBase, SearchScope searchScope, DataNode dnRoot)
@@ -81,7 +81,7 @@ namespace Solbetec.Data
                 }
                 if (sb[0] == '[')
                 {
-                    // This si a DN section
+                    // This is a DN section
                     sb.Remove(0, 1); sb.Length=sb.Length-1;
                     DataNode dnAppend = null;
                     linePointer++;
@@ -92,7 +92,7 @@ namespace Solbetec.Data
                         string child_FDN_part = sb.ToString().Substring(rk_FDN.Length);
                         for (; child_FDN_part.StartsWith(dnSeperator) ; child_FDN_part = child_FDN_part.Substring(dnSeperator.Length)) { }
                         
-                        // Split fdm -> recursive creation of nodes
+                        // Split fdn -> recursive creation of nodes
                         string[] path = child_FDN_part.Split(new string[] { dnSeperator }, StringSplitOptions.RemoveEmptyEntries);
                         // Each path part is looked up under the previous node first, so a section
                         // that names an existing node adds to it instead of creating a copy.
@@ -102,10 +102,10 @@ namespace Solbetec.Data
                         }
                         for (int i = 1; i < path.Length; i++)
                         {
-                            DataNode newdn = dnAppend;
+                            DataNode dnParent = dnAppend;
                             if (!dnAppend.childs.TryGetValue(path[i], out dnAppend))
                             {
-                                dnAppend = new DataNode(newdn, path[i]);
+                                dnAppend = new DataNode(dnParent, path[i]);
                             }
                         }
                     }
@@ -136,11 +136,11 @@ namespace Solbetec.Data
                     }
                     else
                     {
-                        string a = sb.ToString();
+                        string line = sb.ToString();
                         // The line is split at the first '='. For "a=b=c" the name is "a" and the
                         // value is "b=c".
-                        string name = a.Substring(0,pos);pos++;
-                        string valName = a.Substring(pos,a.Length-pos);
+                        string name = line.Substring(0,pos);pos++;
+                        string value = line.Substring(pos,line.Length-pos);
                         DataAttribute da = dnRoot.getEntryByName(name);
                         if (da != null)
                         {
@@ -152,13 +152,13 @@ namespace Solbetec.Data
                             {
                                 options = new String[((String[])da.value).Length + 1];
                                 Array.Copy((String[])da.value, options, options.Length - 1);
-                                options[options.Length - 1] = valName;
+                                options[options.Length - 1] = value;
                             }
                             else
                             {
                                 options = new String[2];
                                 options[0] = (string)da.value;
-                                options[1] = valName;
+                                options[1] = value;
                             }
                             da.value = options;
                             // The state is kept as unchanged, because a value read from the file
@@ -168,7 +168,7 @@ namespace Solbetec.Data
                         }
                         else
                         {
-                            da = new DataAttribute(dnRoot, name, valName, DataAttribute.State._UNMODIFIED);
+                            da = new DataAttribute(dnRoot, name, value, DataAttribute.State._UNMODIFIED);
                             dnRoot.addEntry(da);
                         }
                         linePointer++;

@@ -4,7 +4,7 @@ namespace Solbetec.Data
 {
     /// <summary>
     /// This interface is implemented by DataAttribute and 
-    /// is used as Type in LDAP Enumeratino Methodes.
+    /// is used as Type in LDAP Enumeration Methods.
     /// </summary>
     public interface IDataAttribute
     {
