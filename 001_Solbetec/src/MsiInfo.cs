@@ -65,7 +65,7 @@ internal class MSIInfo
         {
             // Open the MSI database
             uint result = MsiOpenDatabase(msiPath, IntPtr.Zero, out hDatabase);
-            if (result != 0)
+            if (result != ERROR_SUCCESS)
             {
                 throw new Exception(string.Format("Failed to open MSI database. Error: {0}", result));
             }
@@ -73,7 +73,7 @@ internal class MSIInfo
             // Query the property
             string query = "SELECT `Value` FROM `Property` WHERE `Property` = ?";
             result = MsiDatabaseOpenView(hDatabase, query, out hView);
-            if (result != 0)
+            if (result != ERROR_SUCCESS)
             {
                 throw new Exception(string.Format("Failed to open view for query '{0}'. Error: {1}", query, result));
             }
@@ -83,7 +83,7 @@ internal class MSIInfo
             hParams = MsiCreateRecord(1);
             MsiRecordSetString(hParams, 1, propertyName);
             result = MsiViewExecute(hView, hParams);
-            if (result != 0)
+            if (result != ERROR_SUCCESS)
             {
                 throw new Exception(string.Format("Failed to execute view. Error: {0}", result));
             }
@@ -96,7 +96,7 @@ internal class MSIInfo
                 uint bufferSize = 256;
                 StringBuilder buffer = new StringBuilder((int)bufferSize);
                 result = MsiRecordGetString(hRecord, 1, buffer, ref bufferSize);
-                if (result != 0)
+                if (result != ERROR_SUCCESS)
                 {
                     throw new Exception(string.Format("Failed to get property value. Error: {0}", result));
                 }

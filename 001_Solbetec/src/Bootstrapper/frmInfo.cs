@@ -33,8 +33,7 @@ namespace Bootstrapper
             // the form's edge.
             if (!DwmApi.DwmIsCompositionEnabled())
             {
-                Color c = Color.Gray;
-                ControlPaint.DrawBorder(e.Graphics, this.ClientRectangle, c, ButtonBorderStyle.Solid);
+                ControlPaint.DrawBorder(e.Graphics, this.ClientRectangle, Color.Gray, ButtonBorderStyle.Solid);
             }
         }
 
@@ -146,7 +145,7 @@ namespace Bootstrapper
             // Only the bottom margin is non-zero (1 px), and it is applied only while composition
             // is on.
             const int r = 0, l = 0, t = 0, b = 1;
-            margins.Top = r; margins.Left = l; margins.Bottom = b; margins.Right = t;
+            margins.Top = t; margins.Left = l; margins.Bottom = b; margins.Right = r;
             DwmApi.DwmIsCompositionEnabled(out isGlassEnabled);
             if (isGlassEnabled)
                 DwmApi.DwmExtendFrameIntoClientArea(this.Handle, ref margins);

@@ -219,7 +219,7 @@ namespace WindowsInstaller
         /// <summary>
         /// 0x1F000000 keeps bits 24 to 28, which hold the message type, and drops the lower bits.
         /// </summary>
-        public const int INSTALLMESSAGE_MASK = (int)0x1F000000;
+        public const int INSTALLMESSAGE_MASK = 0x1F000000;
 
         [DllImport("Msi", CharSet = CharSet.Unicode)]
         [return: MarshalAs(UnmanagedType.U4)]
