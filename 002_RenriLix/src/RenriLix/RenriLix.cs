@@ -21,7 +21,7 @@ namespace RenriLix
         private ContextMenuStrip cms = new ContextMenuStrip();
         private NotifyIcon notifyIcon;
         private ToolStripMenuItem tsmiDisable;
-        private ToolStripMenuItem tsmiLoadScriptsOnStartup;
+        private ToolStripMenuItem tsmiRestartWithoutLoadingScripts;
         private ToolStripMenuItem tsmiLoadScripts;
         private ToolStripSeparator tsmiSeperator1;
         // Logging
@@ -171,7 +171,7 @@ namespace RenriLix
                 log.send(Log.LogLevel.ERROR, "No script assemblies found!");
                 return;
             }
-            (log).send("Loading scripts");
+            log.send("Loading scripts");
             int imported = 0, errors = 0;
 
             ////////////////////////
@@ -210,7 +210,7 @@ namespace RenriLix
                         FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(script);
                         ssoScript.fileVersion = fvi.FileVersion;
                         ssoScripts.Add(ssoScript, ssoScript);
-                        ssoScript.eventInit(this as IRenriLix, log);
+                        ssoScript.eventInit(this, log);
 
                         log.send(String.Format("Loading '{0}' Success", script));
 
@@ -255,11 +255,11 @@ namespace RenriLix
                 tsmiLoadScripts.Visible = false;
             }
 
-            tsmiLoadScriptsOnStartup = new ToolStripMenuItem();
-            tsmiLoadScriptsOnStartup.Text = "Restart without loading scripts";
-            tsmiLoadScriptsOnStartup.Click += new EventHandler(trayMenuRestartWithoutLoadingScripts_Click);
-            tsmiLoadScriptsOnStartup.Visible = false;
-            cms.Items.Add(tsmiLoadScriptsOnStartup);
+            tsmiRestartWithoutLoadingScripts = new ToolStripMenuItem();
+            tsmiRestartWithoutLoadingScripts.Text = "Restart without loading scripts";
+            tsmiRestartWithoutLoadingScripts.Click += new EventHandler(trayMenuRestartWithoutLoadingScripts_Click);
+            tsmiRestartWithoutLoadingScripts.Visible = false;
+            cms.Items.Add(tsmiRestartWithoutLoadingScripts);
             
             cms.Items.Add(new ToolStripSeparator());
             tsmiDisable = new ToolStripMenuItem();
@@ -302,12 +302,12 @@ namespace RenriLix
             if (KeyboardInfo.GetKeyState(Keys.ShiftKey).IsPressed == true)
             {
                 tsmiSeperator1.Visible = true;
-                tsmiLoadScriptsOnStartup.Visible = true;
+                tsmiRestartWithoutLoadingScripts.Visible = true;
             }
             else
             {
                 tsmiSeperator1.Visible = false;
-                tsmiLoadScriptsOnStartup.Visible = false;
+                tsmiRestartWithoutLoadingScripts.Visible = false;
             }
 
             using (Bitmap bm = new Bitmap(100, 100))
@@ -318,11 +318,11 @@ namespace RenriLix
 
         private void trayMenuRestartWithoutLoadingScripts_Click(object sender, EventArgs e)
         {
-            String processName = Process.GetCurrentProcess().MainModule.FileName;
+            String processFileName = Process.GetCurrentProcess().MainModule.FileName;
             // let's create a new process
             Process newInstance = new Process();
             // let's configure the new process, passing exe's name (grabbed in the previous step)
-            newInstance.StartInfo = new ProcessStartInfo(processName, "--dontLoadScriptsOnStartup");
+            newInstance.StartInfo = new ProcessStartInfo(processFileName, "--dontLoadScriptsOnStartup");
             newInstance.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
             // let's start the new process
             newInstance.Start();
@@ -367,11 +367,11 @@ namespace RenriLix
 
         private void trayMenuRestart_Click(object sender, EventArgs e)
         {
-            String processName = Process.GetCurrentProcess().MainModule.FileName;
+            String processFileName = Process.GetCurrentProcess().MainModule.FileName;
             // let's create a new process
             Process newInstance = new Process();
             // let's configure the new process, passing exe's name (grabbed in the previous step)
-            newInstance.StartInfo = new ProcessStartInfo(processName);
+            newInstance.StartInfo = new ProcessStartInfo(processFileName);
             newInstance.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
             // let's start the new process
             newInstance.Start();
@@ -411,20 +411,20 @@ namespace RenriLix
 
                     if (arg.StartsWith("--"))
                     {
-                        String tmp = arg.Substring(2);
-                        if (tmp == "help")
+                        String option = arg.Substring(2);
+                        if (option == "help")
                         {
                             showHelp = true;
                         }
-                        else if (tmp == "startDisabled")
+                        else if (option == "startDisabled")
                         {
                             ssoDisabled = true;
                         }
-                        else if (tmp == "startEnabled")
+                        else if (option == "startEnabled")
                         {
                             ssoDisabled = false;
                         }
-                        else if (tmp == "dontLoadScriptsOnStartup")
+                        else if (option == "dontLoadScriptsOnStartup")
                         {
                             loadScriptsOnStartup = false;
                         }
@@ -440,10 +440,10 @@ namespace RenriLix
         private static void Main(String[] args)
         {
             String exc = "";
-            Mutex mtxAppMustRunSingleInstance = new Mutex(true, @"Local\" + "SOS2016RenriLix", out bool aIsNewInstance);
+            Mutex mtxAppMustRunSingleInstance = new Mutex(true, @"Local\" + "SOS2016RenriLix", out bool isNewInstance);
             try
             {
-                if (!aIsNewInstance)
+                if (!isNewInstance)
                 {
                     // It is already running
                     MessageBox.Show("An instance of Solbetec Managed Single SignOn is already running on this session!");
@@ -542,8 +542,7 @@ namespace RenriLix
                 this.scriptsLoaded = true;
             }
             displayTray();
-            ThreadStart windowEventsThreadStart = new ThreadStart(windowEventsThreadProc);
-            windowEventsThread = new Thread(windowEventsThreadStart);
+            windowEventsThread = new Thread(new ThreadStart(windowEventsThreadProc));
             windowEventsThread.Start();
 
             Application.Run();

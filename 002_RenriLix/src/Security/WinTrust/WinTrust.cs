@@ -119,7 +119,6 @@ namespace Security.WinTrust
                 try
                 {
                     var cert = new X509Certificate2(X509Certificate.CreateFromSignedFile(scriptFilename));
-                    var certSubject = cert.Subject;
 
                     X509Certificate2Collection collection = new X509Certificate2Collection();
                     collection.Import(scriptFilename);
