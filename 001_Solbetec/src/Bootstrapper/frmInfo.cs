@@ -101,17 +101,17 @@ namespace Bootstrapper
         {
             try
             {
-                string tmp = content.ToLower();
-                int start = tmp.IndexOf("<body ");
+                string lowerContent = content.ToLower();
+                int start = lowerContent.IndexOf("<body ");
                 if (start >= 0)
                 {
                     // Only the first "bgcolor=" after "<body " counts. The six hex digits after
                     // the next '#' are parsed, e.g. "#17516F" gives 23, 81, 111. A missing '#',
                     // short or non-hex text is swallowed and BackColor is kept.
-                    start = tmp.IndexOf("bgcolor=", start);
+                    start = lowerContent.IndexOf("bgcolor=", start);
                     if (start >= 0)
                     {
-                        Color c = Color.FromArgb(int.Parse(tmp.Substring(tmp.IndexOf("#", start) + 1, 6), System.Globalization.NumberStyles.HexNumber));
+                        Color c = Color.FromArgb(int.Parse(lowerContent.Substring(lowerContent.IndexOf("#", start) + 1, 6), System.Globalization.NumberStyles.HexNumber));
                         // The parsed value has alpha 0. It is rebuilt with full alpha because a
                         // form's BackColor cannot be transparent.
                         this.BackColor = Color.FromArgb(c.R, c.G, c.B);
